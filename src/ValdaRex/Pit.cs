@@ -159,6 +159,7 @@ namespace ValdaRex
                         tr.LastSave = now;
                         tr.Saves++;
                         Bounce(pgo, tr, pos);
+                        LightFx(pgo, id);
                     }
                 }
                 else
