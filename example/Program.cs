@@ -1,6 +1,7 @@
 // The host's part, as the loader and the game do it: load the plug-in, build a small level, run
 // frames, drop the valuables into a pit as the game's physics would, and let them land.
 using System;
+using BepInEx.Configuration;
 using UnityEngine;
 
 static class Program
@@ -10,7 +11,7 @@ static class Program
         // The game's assembly is loaded before the plug-in's first Update, as in the game.
         new GameObject("Truck").AddComponent<TruckSafetySpawnPoint>().transform.position = new Vector3(0f, 1f, -20f);
         // The loader adds each plug-in to its own manager object.
-        new GameObject("BepInEx_Manager").AddComponent<ValdaRex.Plugin>();
+        var plugin = new GameObject("BepInEx_Manager").AddComponent<ValdaRex.Plugin>();
 
         PhysGrabObject vase = Item("Vase", new Vector3(4f, 1f, 0f), true, 1200f);
         PhysGrabObject orb = Item("Enemy Orb", new Vector3(-4f, 1f, 0f), true, null);
@@ -41,6 +42,13 @@ static class Program
         Console.WriteLine("-- the statue is destroyed; the next cleanup forgets it");
         UnityEngine.Object.Destroy(statue.gameObject);
         Run(10f);
+
+        // As the config menu does: open it, then switch the language (to the other one each run).
+        Console.WriteLine("-- config menu open, language switched");
+        REPOConfig.ConfigMenu.CreateModMenu();
+        var language = (ConfigEntry<string>)plugin.Config["0.Language", "Language"];
+        language.Value = language.Value == "English" ? "中文" : "English";
+        Run(0.5f);
     }
 
     // A grab object resting on the floor; a valuable when it has a dollar value.

@@ -23,6 +23,7 @@ namespace PitSave.Tests
         {
             foreach (UnityEngine.Object o in Resources.FindObjectsOfTypeAll(typeof(GameObject))) UnityEngine.Object.Destroy(o);
             SemiFunc.joinedClient = false;
+            REPOConfig.ConfigMenu.hasPopupMenuOpened = false;
             Directory.CreateDirectory(Path.GetDirectoryName(CfgPath));
             if (cfg == null) File.Delete(CfgPath);
             else File.WriteAllText(CfgPath, cfg);
