@@ -12,7 +12,7 @@ namespace ValdaRex
         private static float _nextScan;
         private static float _nextClean;
         private static System.Type TPgo, TVal, TEnemyVal, TEffect;
-        private static MethodInfo MFindType;   // 只找指定类型, 无泛型无数组
+        private static MethodInfo MFindObjects;   // 只找指定类型, 无泛型无数组
         private static bool _ready;
 
         // === 联机门闸: 只有 主机/单机 才轻推救物品; 非主机绝不改别人物理 ===
@@ -90,7 +90,7 @@ namespace ValdaRex
             float drop = Mathf.Max(1.5f, PluginConfig.FallDepth.Value);
             // Absolute floor, never lower than -30; used even when no safe point has been
             // recorded.
-            float pitra = Mathf.Max(PluginConfig.PitY.Value, -30f); // 没安全点时的绝对兜底
+            float pitFloor = Mathf.Max(PluginConfig.PitY.Value, -30f); // 没安全点时的绝对兜底
 
             for (int i = 0; i < all.Length; i++)
             {
@@ -130,8 +130,7 @@ namespace ValdaRex
                 }
 
                 float vy = 0f;
-                object rbo = ReflectionHelper.Get(pgo, "rb");
-                Rigidbody rb = rbo as Rigidbody;
+                Rigidbody rb = ReflectionHelper.Get(pgo, "rb") as Rigidbody;
                 if (rb != null) vy = rb.velocity.y;
 
                 // A held item never counts as falling, so a player carrying one down is not
@@ -142,8 +141,8 @@ namespace ValdaRex
 
                 // Example: safe floor at y=2, drop 1.5, so below y=0.5 counts as fallen.
                 bool below = tr.HasSafe && pos.y < tr.SafePos.y - drop;
-                bool pitY = pos.y < pitra;
-                bool falling = below || pitY;
+                bool belowFloor = pos.y < pitFloor;
+                bool falling = below || belowFloor;
 
                 if (falling && !grab)
                 {
@@ -262,11 +261,11 @@ namespace ValdaRex
                 float mul = Mathf.Clamp(PluginConfig.PushRise.Value, 0.3f, 3f);        // 玩家的"弹起感"旋钮(1=原版)
                 // Example: need 8, mul 1 gives (6 + 2) = 8; need is capped at 10, so at most 8.5 ×
                 // mul before the 4–26 clamp.
-                float up2 = (6.0f + Mathf.Min(need, 10f) * 0.25f) * mul;
-                up2 = Mathf.Clamp(up2, 4f, 26f);
+                float upSpeed = (6.0f + Mathf.Min(need, 10f) * 0.25f) * mul;
+                upSpeed = Mathf.Clamp(upSpeed, 4f, 26f);
 
                 Vector3 boost = dir * spd;
-                boost.y = up2;
+                boost.y = upSpeed;
 
                 // A kinematic body ignores velocity, so it is switched to dynamic first and stays
                 // dynamic after.
@@ -275,7 +274,7 @@ namespace ValdaRex
                 rb.angularVelocity = Vector3.zero;            // 清掉旋转, 不加 torque
 
                 if (PluginConfig.ShowToast.Value) Toast.Push(LabelOf(pgo));
-                Plugin.Log.LogInfo("[bounce] " + LabelOf(pgo) + " y=" + cur.y.ToString("F1") + " need=" + need.ToString("F1") + " up=" + up2.ToString("F1") + " flat=" + flat.ToString("F1") + " saves=" + (tr == null ? 0 : tr.Saves));
+                Plugin.Log.LogInfo("[bounce] " + LabelOf(pgo) + " y=" + cur.y.ToString("F1") + " need=" + need.ToString("F1") + " up=" + upSpeed.ToString("F1") + " flat=" + flat.ToString("F1") + " saves=" + (tr == null ? 0 : tr.Saves));
             }
             catch (Exception e) { Plugin.Log.LogWarning("[bounce] FAIL " + e.GetType().Name + " " + e.Message); }
         }
@@ -337,14 +336,14 @@ namespace ValdaRex
                 if (src == null) { ReflectionHelper.Call(pgo, "DeathPitEffectCreate"); src = ReflectionHelper.Get(pgo, "deathPitEffect") as GameObject; }
                 if (src == null) { if (!_fxWarned) { _fxWarned = true; Plugin.Log.LogWarning("[fx] 没建出特效"); } return null; }
                 if (TEffect == null) TEffect = ReflectionHelper.FindType("DeathPitSaveEffect");
-                FxState nw = new FxState();
-                nw.Host = src;
-                if (TEffect != null) nw.Effect = src.GetComponent(TEffect);
-                try { nw.Particles = src.GetComponentsInChildren<ParticleSystem>(true); } catch { nw.Particles = null; }
+                FxState created = new FxState();
+                created.Host = src;
+                if (TEffect != null) created.Effect = src.GetComponent(TEffect);
+                try { created.Particles = src.GetComponentsInChildren<ParticleSystem>(true); } catch { created.Particles = null; }
                 // Recentres the effect on its parent so it plays at the item.
                 try { src.transform.localPosition = Vector3.zero; src.transform.localRotation = Quaternion.identity; } catch { }
                 // New effects start muted; LightFx starts them.
-                FxMute(nw); _fx[id] = nw; return nw;
+                FxMute(created); _fx[id] = created; return created;
             }
             catch (Exception e) { if (!_fxWarned) { _fxWarned = true; Plugin.Log.LogWarning("[fx] get-fail " + e.GetType().Name + " " + e.Message); } return null; }
         }
@@ -513,8 +512,8 @@ namespace ValdaRex
             TVal = ReflectionHelper.FindType("ValuableObject");
             TEnemyVal = ReflectionHelper.FindType("EnemyValuable");
             // Only the single-Type overload is looked up.
-            try { MFindType = typeof(UnityEngine.Object).GetMethod("FindObjectsOfType", BindingFlags.Public | BindingFlags.Static, null, new Type[] { typeof(Type) }, null); }
-            catch { MFindType = null; }
+            try { MFindObjects = typeof(UnityEngine.Object).GetMethod("FindObjectsOfType", BindingFlags.Public | BindingFlags.Static, null, new Type[] { typeof(Type) }, null); }
+            catch { MFindObjects = null; }
             // The enemy valuable type is optional; the other two are required.
             _ready = TPgo != null && TVal != null;
         }
@@ -524,10 +523,9 @@ namespace ValdaRex
         {
             try
             {
-                if (MFindType != null)
+                if (MFindObjects != null)
                 {
-                    object o = MFindType.Invoke(null, new object[] { t });
-                    UnityEngine.Object[] arr = o as UnityEngine.Object[];
+                    UnityEngine.Object[] arr = MFindObjects.Invoke(null, new object[] { t }) as UnityEngine.Object[];
                     if (arr != null) return arr;
                 }
             }
