@@ -17,29 +17,29 @@ internal static class Lang
     public static bool IsEnglish;
     private static Action<string> _out;
     private static float _uiAt;
-    private const string SA = "1.掉坑救回";
-    private const string SB = "1. Pit rescue";
-    private const string SC = "3.显示与调试";
-    private const string SD = "3. Display";
+    private const string SecRescueZh = "1.掉坑救回";
+    private const string SecRescueEn = "1. Pit rescue";
+    private const string SecDisplayZh = "3.显示与调试";
+    private const string SecDisplayEn = "3. Display";
 
     // 每行：id、中文 section、英文 section、中文名、英文名、中文说明、英文说明
-    private static readonly string[][] T =
+    private static readonly string[][] Table =
     {
-        new[] { "en", SA, SB, "启用掉落救回", "Enable rescue", "值钱物掉出地图时把它捞回来，不让它凭空消失。", "Valuables that fall out of the map are brought back instead of vanishing." },
-        new[] { "pity", SA, SB, "判定掉坑高度", "Pit Y threshold", "世界 Y 低于这个值就算掉出地图。游戏本体在 -50 才销毁，这里留了缓冲。", "World Y below this counts as fallen out of the map. The game itself only destroys things at -50, so there is room to spare." },
-        new[] { "safemin", SA, SB, "安全位置下限", "Safe min Y", "只有高于这个高度才记安全点，防止把坑里的位置当成安全点。", "Only record a safe spot above this height, so a position inside the pit is never taken as safe." },
-        new[] { "safemax", SA, SB, "安全位置上限", "Safe max Y", "高于这个高度不记录，防止飞在天上的位置被当成安全点。", "Nothing above this height is recorded, so a spot up in the air is never taken as safe." },
-        new[] { "lift", SA, SB, "救回抬高", "Rescue lift", "米。救回时在安全位置上再抬这么高，避免卡进地面。", "Meters. Raised this much above the safe spot on rescue, so it does not clip into the floor." },
-        new[] { "cooldown", SA, SB, "同物品冷却", "Same-item cooldown", "秒。同一件东西两次救回之间的最短间隔，防止来回弹。", "Seconds. Shortest gap between two rescues of the same object, so it cannot ping-pong." },
-        new[] { "falldepth", SA, SB, "掉坑判定落差", "Fall depth", "米。比记录的安全点低这么多而且还在往下掉，就算掉坑。调大更容易忽略小落差。", "Meters. This far below the recorded safe spot and still falling counts as fallen. Raise it to ignore small drops." },
-        new[] { "bounce", SA, SB, "弹回水平速度", "Horizontal bounce speed", "米/秒。掉坑后朝安全点方向弹出去的水平速度，填多少就是多少，不再打折。2-60。", "m/s. Horizontal speed fired back toward the safe spot after falling. The number is the speed itself, no scaling. 2-60." },
-        new[] { "pushint", SA, SB, "坑内续推间隔秒", "Re-push interval", "秒。掉坑后每隔这么久再给一次推力，直到它自己爬出来。0.1-2。", "Seconds. Another push is given this often while it is still down there, until it climbs out. 0.1-2." },
-        new[] { "pushrise", SA, SB, "抬升力度倍率", "Rise multiplier", "倍。往上弹的速度按坑深自动算，这里是倍率：1 差不多刚好，2 弹得高一截。0.3-3。", "Multiplier. The upward speed is derived from how deep it fell; this scales it. 1 is about right, 2 throws it clearly higher. 0.3-3." },
-        new[] { "native", SA, SB, "掉坑时闪原生特效", "Native pit effect", "掉坑那一刻点亮和死头一样的绿色烟雾/电弧，落地或被拿起就熄。", "Flashes the game's own green smoke / arc effect on the fall, same as the death head. Goes out on landing or pickup." },
-        new[] { "enemyval", SC, SD, "含怪物掉落物", "Include enemy valuables", "怪物掉的值钱物也算。", "Valuables dropped by monsters count too." },
-        new[] { "toast", SC, SD, "救回时屏幕提示", "Screen toast", "救回一件东西时屏幕角落显示一行字。", "Show a one-line message in the corner of the screen when something is saved." },
-        new[] { "scan", SC, SD, "扫描间隔秒", "Scan interval", "秒。每帧扫很费，0.15 秒一次已经足够。0.05-1。", "Seconds. Scanning every frame is wasteful; once per 0.15s is plenty. 0.05-1." },
-        new[] { "dbg", SC, SD, "调试日志", "Debug log", "开 = 往控制台打详细日志，排查用。", "On = verbose logging to the console, for troubleshooting." },
+        new[] { "en", SecRescueZh, SecRescueEn, "启用掉落救回", "Enable rescue", "值钱物掉出地图时把它捞回来，不让它凭空消失。", "Valuables that fall out of the map are brought back instead of vanishing." },
+        new[] { "pity", SecRescueZh, SecRescueEn, "判定掉坑高度", "Pit Y threshold", "世界 Y 低于这个值就算掉出地图。游戏本体在 -50 才销毁，这里留了缓冲。", "World Y below this counts as fallen out of the map. The game itself only destroys things at -50, so there is room to spare." },
+        new[] { "safemin", SecRescueZh, SecRescueEn, "安全位置下限", "Safe min Y", "只有高于这个高度才记安全点，防止把坑里的位置当成安全点。", "Only record a safe spot above this height, so a position inside the pit is never taken as safe." },
+        new[] { "safemax", SecRescueZh, SecRescueEn, "安全位置上限", "Safe max Y", "高于这个高度不记录，防止飞在天上的位置被当成安全点。", "Nothing above this height is recorded, so a spot up in the air is never taken as safe." },
+        new[] { "lift", SecRescueZh, SecRescueEn, "救回抬高", "Rescue lift", "米。救回时在安全位置上再抬这么高，避免卡进地面。", "Meters. Raised this much above the safe spot on rescue, so it does not clip into the floor." },
+        new[] { "cooldown", SecRescueZh, SecRescueEn, "同物品冷却", "Same-item cooldown", "秒。同一件东西两次救回之间的最短间隔，防止来回弹。", "Seconds. Shortest gap between two rescues of the same object, so it cannot ping-pong." },
+        new[] { "falldepth", SecRescueZh, SecRescueEn, "掉坑判定落差", "Fall depth", "米。比记录的安全点低这么多而且还在往下掉，就算掉坑。调大更容易忽略小落差。", "Meters. This far below the recorded safe spot and still falling counts as fallen. Raise it to ignore small drops." },
+        new[] { "bounce", SecRescueZh, SecRescueEn, "弹回水平速度", "Horizontal bounce speed", "米/秒。掉坑后朝安全点方向弹出去的水平速度，填多少就是多少，不再打折。2-60。", "m/s. Horizontal speed fired back toward the safe spot after falling. The number is the speed itself, no scaling. 2-60." },
+        new[] { "pushint", SecRescueZh, SecRescueEn, "坑内续推间隔秒", "Re-push interval", "秒。掉坑后每隔这么久再给一次推力，直到它自己爬出来。0.1-2。", "Seconds. Another push is given this often while it is still down there, until it climbs out. 0.1-2." },
+        new[] { "pushrise", SecRescueZh, SecRescueEn, "抬升力度倍率", "Rise multiplier", "倍。往上弹的速度按坑深自动算，这里是倍率：1 差不多刚好，2 弹得高一截。0.3-3。", "Multiplier. The upward speed is derived from how deep it fell; this scales it. 1 is about right, 2 throws it clearly higher. 0.3-3." },
+        new[] { "native", SecRescueZh, SecRescueEn, "掉坑时闪原生特效", "Native pit effect", "掉坑那一刻点亮和死头一样的绿色烟雾/电弧，落地或被拿起就熄。", "Flashes the game's own green smoke / arc effect on the fall, same as the death head. Goes out on landing or pickup." },
+        new[] { "enemyval", SecDisplayZh, SecDisplayEn, "含怪物掉落物", "Include enemy valuables", "怪物掉的值钱物也算。", "Valuables dropped by monsters count too." },
+        new[] { "toast", SecDisplayZh, SecDisplayEn, "救回时屏幕提示", "Screen toast", "救回一件东西时屏幕角落显示一行字。", "Show a one-line message in the corner of the screen when something is saved." },
+        new[] { "scan", SecDisplayZh, SecDisplayEn, "扫描间隔秒", "Scan interval", "秒。每帧扫很费，0.15 秒一次已经足够。0.05-1。", "Seconds. Scanning every frame is wasteful; once per 0.15s is plenty. 0.05-1." },
+        new[] { "dbg", SecDisplayZh, SecDisplayEn, "调试日志", "Debug log", "开 = 往控制台打详细日志，排查用。", "On = verbose logging to the console, for troubleshooting." },
     };
 
     /// <summary>
@@ -49,20 +49,20 @@ internal static class Lang
     private static FieldInfo _fEntries;
 
     /// <summary>
-    /// Ids is filled from T in the static constructor, which runs after the static field
-    /// initializers, so T is already built here.
+    /// Ids is filled from Table in the static constructor, which runs after the static field
+    /// initializers, so Table is already built here.
     /// </summary>
     static Lang()
     {
-        Ids = new string[T.Length];
-        for (int i = 0; i < T.Length; i++) Ids[i] = T[i][0];
+        Ids = new string[Table.Length];
+        for (int i = 0; i < Table.Length; i++) Ids[i] = Table[i][0];
     }
 
-    private static int ix(bool en, int zh, int enIx) { return en ? enIx : zh; }
+    private static int Column(bool en, int zh, int enIx) { return en ? enIx : zh; }
 
-    public static string Sec(string id, bool en) { return Row(id)[ix(en, 1, 2)]; }
-    public static string Key(string id, bool en) { return Row(id)[ix(en, 3, 4)]; }
-    public static string Desc(string id, bool en) { return Row(id)[ix(en, 5, 6)]; }
+    public static string Sec(string id, bool en) { return Row(id)[Column(en, 1, 2)]; }
+    public static string Key(string id, bool en) { return Row(id)[Column(en, 3, 4)]; }
+    public static string Desc(string id, bool en) { return Row(id)[Column(en, 5, 6)]; }
 
     /// <summary>
     /// An unknown id falls back to the first row, so a typo quietly borrows the "en" labels instead
@@ -70,9 +70,9 @@ internal static class Lang
     /// </summary>
     private static string[] Row(string id)
     {
-        for (int i = 0; i < T.Length; i++)
-            if (T[i][0] == id) return T[i];
-        return T[0];
+        for (int i = 0; i < Table.Length; i++)
+            if (Table[i][0] == id) return Table[i];
+        return Table[0];
     }
 
     internal static void Log(string m)
@@ -114,7 +114,7 @@ internal static class Lang
             {
                 var entry = pair.Value as ConfigEntryBase;
                 // The language entry itself is left alone, so its section and key never change.
-                if (entry == null || (object)entry == LanguageEntry) continue;
+                if (entry == null || entry == LanguageEntry) continue;
                 string id = IdOf(entry.Definition);
                 if (id == null) { skipped++; continue; }
                 try
@@ -347,7 +347,7 @@ internal static class Lang
         {
             // Restores the text saved under the other language's names; a value that fails to
             // parse is logged and the default stays.
-            try { ((ConfigEntryBase)entry).SetSerializedValue(saved); }
+            try { entry.SetSerializedValue(saved); }
             catch (Exception ex) { Log("migrate " + id + " fail: " + ex.Message); }
         }
         return entry;
