@@ -234,7 +234,7 @@ namespace ValdaRex
                 dir = dir.normalized;
 
                 // 触发原生坑底闪烁
-                if (PluginConfig.NativePitBounce != null && PluginConfig.NativePitBounce.Value)
+                if (PluginConfig.NativePitEffect != null && PluginConfig.NativePitEffect.Value)
                 {
                     try { ReflectionHelper.Call(pgo, "DeathPitEffectCreate"); } catch { }
                 }
@@ -363,7 +363,7 @@ namespace ValdaRex
         {
             try
             {
-                if (PluginConfig.NativePitBounce != null && !PluginConfig.NativePitBounce.Value) return;
+                if (PluginConfig.NativePitEffect != null && !PluginConfig.NativePitEffect.Value) return;
                 FxState st = FxGet(pgo, id);
                 if (st == null) return;
                 // Until and NextReset drive FxTick, which keeps the effect alive and stops it at

@@ -19,12 +19,12 @@ internal static class PluginConfig
     public static ConfigEntry<float> BounceSpeed;   // 弹射水平速度（m/s），填多少就是多少
     public static ConfigEntry<float> PushInterval;
     public static ConfigEntry<float> PushRise;
-    public static ConfigEntry<bool>  NativePitBounce;
+    public static ConfigEntry<bool>  NativePitEffect;
     public static ConfigEntry<bool>  IncludeEnemyValuable;
     public static ConfigEntry<bool>  ShowToast;
     public static ConfigEntry<float> ScanInterval;
     public static ConfigEntry<bool>  DebugLog;
-    private static AcceptableValueBase F(float min, float max)
+    private static AcceptableValueBase Range(float min, float max)
         => new AcceptableValueRange<float>(min, max);
 
     public static void Bind(ConfigFile c)
@@ -33,21 +33,21 @@ internal static class PluginConfig
         // which section and key names are bound.
         Lang.Init(c, s => { if (Plugin.Log != null) Plugin.Log.LogInfo(s); });
         Enabled             = Lang.BindEntry<bool>(c, "en", true);
-        // Each F range is attached to the entry's description and carried over when the label is
+        // Each Range is attached to the entry's description and carried over when the label is
         // switched at runtime.
-        PitY                = Lang.BindEntry<float>(c, "pity", -25f, F(-80, -10));
-        SafeMinY            = Lang.BindEntry<float>(c, "safemin", -2f, F(-20, 10));
-        SafeMaxY            = Lang.BindEntry<float>(c, "safemax", 60f, F(10, 150));
-        LiftY               = Lang.BindEntry<float>(c, "lift", 1.5f, F(0, 8));
-        SaveCooldown        = Lang.BindEntry<float>(c, "cooldown", 2f, F(0, 10));
-        FallDepth           = Lang.BindEntry<float>(c, "falldepth", 4f, F(1, 20));
-        BounceSpeed         = Lang.BindEntry<float>(c, "bounce", 40f, F(2, 60));
-        PushInterval        = Lang.BindEntry<float>(c, "pushint", 0.35f, F(0.1f, 2f));
-        PushRise            = Lang.BindEntry<float>(c, "pushrise", 2f, F(0.3f, 3f));
-        NativePitBounce     = Lang.BindEntry<bool>(c, "native", true);
+        PitY                = Lang.BindEntry<float>(c, "pity", -25f, Range(-80, -10));
+        SafeMinY            = Lang.BindEntry<float>(c, "safemin", -2f, Range(-20, 10));
+        SafeMaxY            = Lang.BindEntry<float>(c, "safemax", 60f, Range(10, 150));
+        LiftY               = Lang.BindEntry<float>(c, "lift", 1.5f, Range(0, 8));
+        SaveCooldown        = Lang.BindEntry<float>(c, "cooldown", 2f, Range(0, 10));
+        FallDepth           = Lang.BindEntry<float>(c, "falldepth", 4f, Range(1, 20));
+        BounceSpeed         = Lang.BindEntry<float>(c, "bounce", 40f, Range(2, 60));
+        PushInterval        = Lang.BindEntry<float>(c, "pushint", 0.35f, Range(0.1f, 2f));
+        PushRise            = Lang.BindEntry<float>(c, "pushrise", 2f, Range(0.3f, 3f));
+        NativePitEffect     = Lang.BindEntry<bool>(c, "native", true);
         IncludeEnemyValuable= Lang.BindEntry<bool>(c, "enemyval", true);
         ShowToast           = Lang.BindEntry<bool>(c, "toast", true);
-        ScanInterval        = Lang.BindEntry<float>(c, "scan", 0.15f, F(0.05f, 1f));
+        ScanInterval        = Lang.BindEntry<float>(c, "scan", 0.15f, Range(0.05f, 1f));
         DebugLog            = Lang.BindEntry<bool>(c, "dbg", false);
         // 旧默认值迁移：原默认 14 偏软、原默认 1.25 偏弱，老玩家按旧值存着就拿不到新默认。
         // 只在和旧默认恰好相等时才迁移，玩家自己调过的值不动。

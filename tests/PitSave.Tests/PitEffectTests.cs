@@ -44,7 +44,7 @@ namespace PitSave.Tests
             World.Run(1.5f);
             Assert.False(Lit(down));
 
-            PluginConfig.NativePitBounce.Value = false;
+            PluginConfig.NativePitEffect.Value = false;
             PhysGrabObject dark = World.Item(new Vector3(0f, 1f, 4f));
             World.Run(1f);
             World.Drop(dark);
