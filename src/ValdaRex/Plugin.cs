@@ -31,12 +31,11 @@ namespace ValdaRex
             try { Lang.Hook(); }
             catch (Exception ex) { Log.LogError("[awake] lang hook ex " + ex.Message); }
 
-            GameObject go = gameObject;
-            PitRunner rr = null;
-            try { rr = go.AddComponent<PitRunner>(); }
+            PitRunner runner = null;
+            try { runner = gameObject.AddComponent<PitRunner>(); }
             catch (Exception ex) { Log.LogError("[awake] add runner ex " + ex.Message); }
-            Log.LogInfo("PitSave 1.1.0 loaded runner=" + (rr != null)
-                + " goAct=" + go.activeInHierarchy + " hide=" + go.hideFlags
+            Log.LogInfo(NAME + " " + VERSION + " loaded runner=" + (runner != null)
+                + " goAct=" + gameObject.activeInHierarchy + " hide=" + gameObject.hideFlags
                 + " selfEn=" + enabled + " scene=" + SceneManager.GetActiveScene().name);
         }
 
@@ -67,9 +66,9 @@ namespace ValdaRex
             {
                 _hbNext = Time.unscaledTime + 15f;
                 bool en = PluginConfig.Enabled != null && PluginConfig.Enabled.Value;
-                bool ho = false;
-                try { ho = Pit.IsHost(); } catch { }
-                Log.LogInfo("[hb] alive en=" + en + " host=" + ho + " ticks=" + _tickCount + " lvl=" + SceneManager.GetActiveScene().name);
+                bool host = false;
+                try { host = Pit.IsHost(); } catch { }
+                Log.LogInfo("[hb] alive en=" + en + " host=" + host + " ticks=" + _tickCount + " lvl=" + SceneManager.GetActiveScene().name);
             }
         }
 
