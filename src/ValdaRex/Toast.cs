@@ -7,7 +7,7 @@ namespace ValdaRex
     internal static class Toast
     {
         private static readonly List<Item> _items = new List<Item>();
-        private static GUIStyle _st;
+        private static GUIStyle _style;
 
         private class Item { public string Text; public float Until; }
 
@@ -25,17 +25,17 @@ namespace ValdaRex
             // Iterates backwards so removing an item does not skip the next one.
             for (int i = _items.Count - 1; i >= 0; i--) if (_items[i].Until < now) _items.RemoveAt(i);
             if (_items.Count == 0) return;
-            if (_st == null) { _st = new GUIStyle(GUI.skin.label); _st.fontSize = 17; _st.alignment = TextAnchor.MiddleRight; }
+            if (_style == null) { _style = new GUIStyle(GUI.skin.label); _style.fontSize = 17; _style.alignment = TextAnchor.MiddleRight; }
             float y0 = Screen.height * 0.64f;   // 屏幕下方小字
             for (int j = 0; j < _items.Count; j++)
             {
                 Item it = _items[j];
-                float k = it.Until - now;
+                float left = it.Until - now;
                 // Full opacity 0.95 until the last 0.6 s, then a linear fade; e.g. 0.3 s left
                 // gives 0.475.
-                float a = k > 0.6f ? 0.95f : Mathf.Clamp01(k / 0.6f) * 0.95f;
-                _st.normal.textColor = new Color(0.55f, 1.00f, 0.62f, a);
-                GUI.Label(new Rect(Screen.width - 340f, y0 + j * 23f, 320f, 23f), "PitSave  saved " + it.Text, _st);
+                float alpha = left > 0.6f ? 0.95f : Mathf.Clamp01(left / 0.6f) * 0.95f;
+                _style.normal.textColor = new Color(0.55f, 1.00f, 0.62f, alpha);
+                GUI.Label(new Rect(Screen.width - 340f, y0 + j * 23f, 320f, 23f), "PitSave  saved " + it.Text, _style);
             }
         }
     }
